@@ -50,8 +50,8 @@ namespace ServiceUpgrader
                 return;
             }
 
-            // Herunterfahren
-            if (shutdown)
+            // Herunterfahren (ein schon angehaltener oder anhaltender Dienst nimmt kein Stop an)
+            if (shutdown && !service.Status.Equals(ServiceControllerStatus.Stopped) && !service.Status.Equals(ServiceControllerStatus.StopPending))
             {
                 // Stop only sends the request; the loop below waits for the actual Stopped state,
                 // which is also required when shutdown is false.

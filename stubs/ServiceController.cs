@@ -1,6 +1,6 @@
 // Stand-in for the Windows service control manager, for machines that have none.
 // Each file in the folder SERVICES_DIR (default: services in the working directory) is a service
-// named like the file; its text is the service's status, Running or Stopped.
+// named like the file; its text is the service's status, Running, StopPending or Stopped.
 using System.IO;
 
 namespace System.ServiceProcess
@@ -8,6 +8,7 @@ namespace System.ServiceProcess
     public enum ServiceControllerStatus
     {
         Stopped,
+        StopPending,
         Running
     }
 
@@ -15,7 +16,13 @@ namespace System.ServiceProcess
     {
         public string ServiceName { get; }
 
-        public ServiceControllerStatus Status { get; private set; }
+        private ServiceControllerStatus? status;
+
+        // Read on first use and kept until Refresh, as the real controller does
+        public ServiceControllerStatus Status
+        {
+            get { return status ??= Enum.Parse<ServiceControllerStatus>(File.ReadAllText(StatusFile).Trim()); }
+        }
 
         public ServiceController(string name)
         {
@@ -41,11 +48,14 @@ namespace System.ServiceProcess
 
         public void Refresh()
         {
-            Status = Enum.Parse<ServiceControllerStatus>(File.ReadAllText(StatusFile).Trim());
+            status = null;
         }
 
+        // A service that is not running accepts no stop request
         public void Stop()
         {
+            if (new ServiceController(ServiceName).Status != ServiceControllerStatus.Running)
+                throw new InvalidOperationException("Cannot stop service " + ServiceName + ".");
             File.WriteAllText(StatusFile, "Stopped");
         }
 

@@ -59,6 +59,22 @@ namespace ServiceUpgrader.Tests
         }
 
         [Fact]
+        public void ShutdownTrueSkipsStopWhenServiceIsStoppedOrStopping()
+        {
+            File.WriteAllText(demo, "Stopped");
+            Run("Demo", "true", oldFile, newFile);
+            AssertReplaced();
+            File.WriteAllText(oldFile, "old");
+            File.WriteAllText(newFile, "new");
+            File.WriteAllText(demo, "StopPending");
+            using Process process = Start("Demo", "true", oldFile, newFile);
+            Assert.False(process.WaitForExit(5000));
+            File.WriteAllText(demo, "Stopped");
+            Assert.True(process.WaitForExit(30000));
+            AssertReplaced();
+        }
+
+        [Fact]
         public void ShutdownFalseWaitsUntilServiceStops()
         {
             using Process process = Start("Demo", "false", oldFile, newFile);
